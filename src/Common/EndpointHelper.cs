@@ -115,7 +115,7 @@ namespace Cyretix.As.Oib.Common.Utilities
         public static ChannelFactory<T> GetChannelFactoryInternal<T>(string bindingConfigurationName, string endpoint,
                                                                     bool transportSecurity, TimeSpan closeTimeout,
                                                                     TimeSpan openTimeout, TimeSpan receiveTimeout,
-                                                                    TimeSpan sendTimeout, bool reliableSession,
+                                                                    TimeSpan sendTimeout, bool transactionFlow,
                                                                     bool largeMessages)
         {
             var binding = CreateTcpBinding(bindingConfigurationName, transportSecurity);
@@ -123,7 +123,7 @@ namespace Cyretix.As.Oib.Common.Utilities
             binding.OpenTimeout = openTimeout;
             binding.ReceiveTimeout = receiveTimeout;
             binding.SendTimeout = sendTimeout;
-            binding.ReliableSession.Enabled = reliableSession;
+            binding.TransactionFlow = transactionFlow;
             if (largeMessages)
             {
                 binding.MaxReceivedMessageSize = int.MaxValue;
