@@ -78,7 +78,7 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Callback
 			}
 			finally
 			{
-				Logger.DoLog("Leaving DisplayServiceCallback.ConfirmationReceived({0}) retuned {1}", request, response);
+				Logger.DoLog("Leaving DisplayServiceCallback.Ping({0}) retuned {1}", request, response);
 			}
 
 			return response;

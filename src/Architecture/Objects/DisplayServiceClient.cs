@@ -153,10 +153,8 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
         {
             try
             {
-                // The format string skips the service port. The arguments are shifted by one, so
-                // each label shows the value that follows it.
-                Logger.DoLog("DisplayServiceClient({0}, {1}, {2}, {3}, {4}, {5}, {6} called", serviceComputerName,
-                             callbackIdentifier, callbackPortNumber, clientRegistrationId, portSharingEnabled,
+                Logger.DoLog("DisplayServiceClient({0}, {1}, {2}, {3}, {4}, {5}, {6}, {7}) called", serviceComputerName,
+                             servicePortNumber, callbackIdentifier, callbackPortNumber, clientRegistrationId, portSharingEnabled,
                              portBandwidth, unregisterOnDisposeFinalize);
 
                 _currentDsEndpoint = ProxyEndpointHelper.GetEndpointString(serviceComputerName, servicePortNumber);
@@ -544,25 +542,30 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
         /// </summary>
         private void UnregisterClientInternal()
         {
-            // Guid.Empty means this instance never got an id, so there is nothing on the service
-            // to remove.
-            if (_clientRegistrationId != Guid.Empty)
+            try
             {
-                var oUnregistationRequest = new ClientUnregistrationRequest(_clientRegistrationId.ToString());
+                // Guid.Empty means this instance never got an id, so there is nothing on the service
+                // to remove.
+                if (_clientRegistrationId != Guid.Empty)
+                {
+                    var oUnregistationRequest = new ClientUnregistrationRequest(_clientRegistrationId.ToString());
 
-                var ds = GetChannel();
-                var response =
-                    EndpointCache.DoReliableCall<ClientUnregistrationResponse, IDisplayService, ClientUnregistrationRequest>(
-                        "DisplayServiceClient", _currentDsEndpoint,
-                        ds.UnregisterClient, oUnregistationRequest);
+                    var ds = GetChannel();
+                    var response =
+                        EndpointCache.DoReliableCall<ClientUnregistrationResponse, IDisplayService, ClientUnregistrationRequest>(
+                            "DisplayServiceClient", _currentDsEndpoint,
+                            ds.UnregisterClient, oUnregistationRequest);
 
-                Logger.DoLog("DisplayServiceClient.UnregisterClientInternal() returned " +
-                             response.Unregistered.ToString());
+                    Logger.DoLog("DisplayServiceClient.UnregisterClientInternal() returned " +
+                                 response.Unregistered.ToString());
+                }
             }
-
-            // Runs only after the unregister call succeeded. If the service call throws, the
-            // callback host is left running.
-            StopCallbackService();
+            finally
+            {
+                // Runs whether or not the unregister call succeeded, so a failed call still stops
+                // the callback host before the exception goes on.
+                StopCallbackService();
+            }
         }
 
         /// <summary>
@@ -1566,7 +1569,7 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
             catch (Exception e)
             {
                 Logger.DoLog(Logger.LogLevel.Error,
-                             "UpdateMessage({0}, {1}, {2}, {3}) got exception: {4}",
+                             "UpdateMessageEx({0}, {1}, {2}, {3}, {4}) got exception: {5}",
                              messageGUID, updatedMessageText, updatedExtendedDescription, updatedPriority,
                              updatedSeverityLevel, e);
                 throw;
@@ -1723,11 +1726,11 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
             }
             catch (ThreadAbortException tae)
             {
-                Logger.DoLog("FireServiceConnectedEvent callback got ThreadAbortException: " + tae);
+                Logger.DoLog("FireConfirmationReceivedEvent callback got ThreadAbortException: " + tae);
             }
             catch (Exception e)
             {
-                Logger.DoLog("FireServiceConnectedEvent callback got exception: " + e,
+                Logger.DoLog("FireConfirmationReceivedEvent callback got exception: " + e,
                              Logger.LogLevel.Error);
             }
         }
@@ -1883,14 +1886,22 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
 
                 // With unregistering on, the service forgets this client; that path also stops the
                 // callback host. Otherwise only the local host is stopped and the registration
-                // stays on the service, so a later client can reuse the id.
-                if (_unregisterOnDispose)
+                // stays on the service, so a later client can reuse the id. A failed unregister is
+                // logged, so the timer and the channels below are still released.
+                try
                 {
-                    UnregisterClientInternal();
+                    if (_unregisterOnDispose)
+                    {
+                        UnregisterClientInternal();
+                    }
+                    else
+                    {
+                        StopCallbackService();
+                    }
                 }
-                else
+                catch (Exception e)
                 {
-                    StopCallbackService();
+                    Logger.DoLog("DisplayServiceClient.Dispose(): unregistering failed", Logger.LogLevel.Error, e);
                 }
 
                 if (_timerCheckAlive != null)
