@@ -154,15 +154,16 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Tests
         {
             var sender = NewClient();
             var bystander = NewClient();
-            ConfirmationReceivedRequest received = null;
+            ConfirmationReceivedRequest received = null, misrouted = null;
             sender.ConfirmationReceived += request => received = request;
-            bystander.ConfirmationReceived += request => Assert.True(false, "the bystander got the confirmation");
+            bystander.ConfirmationReceived += request => misrouted = request;
             var id = Send(sender, callback: true);
 
             Stub.Confirm(id, "Done");
 
             Assert.Equal(id, received.MessageGUID);
             Assert.Equal("Done", received.AnswerText);
+            Assert.Null(misrouted);
             Assert.Equal("Confirmed", sender.GetMessageStates(id).State);
         }
 
