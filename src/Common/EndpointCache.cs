@@ -34,16 +34,12 @@ namespace Cyretix.As.Oib.Common.Utilities
             lock (Channels)
             {
                 ICommunicationObject cached;
-                if (Channels.TryGetValue(key, out cached))
+                if (Channels.TryGetValue(key, out cached) && cached.State == CommunicationState.Opened)
                 {
-                    if (cached.State == CommunicationState.Opened)
-                    {
-                        return (T)cached;
-                    }
-
-                    cached.Abort();
-                    Channels.Remove(key);
+                    return (T)cached;
                 }
+
+                Drop(key);
 
                 var channel = factory.CreateChannel();
                 var communicationObject = (ICommunicationObject)channel;
@@ -87,17 +83,7 @@ namespace Cyretix.As.Oib.Common.Utilities
             }
             catch (Exception e) when (!(e is FaultException))
             {
-                var key = Key(name, typeof(TChannel), endpoint);
-                ICommunicationObject cached;
-                lock (Channels)
-                {
-                    if (Channels.TryGetValue(key, out cached))
-                    {
-                        Channels.Remove(key);
-                    }
-                }
-
-                cached?.Abort();
+                Drop(Key(name, typeof(TChannel), endpoint));
                 Logger.DoLog("EndpointCache.DoReliableCall(" + name + "): dropped the channel to " + endpoint,
                              Logger.LogLevel.Warn, e);
                 throw;
@@ -109,6 +95,23 @@ namespace Cyretix.As.Oib.Common.Utilities
                                                                           TRequest request)
         {
             return DoReliableCall<TResult, TChannel>(name, endpoint, () => call(request));
+        }
+
+        /// <summary>
+        /// Aborts the channel cached under the key, if any, and drops it.
+        /// </summary>
+        private static void Drop(string key)
+        {
+            ICommunicationObject cached;
+            lock (Channels)
+            {
+                if (Channels.TryGetValue(key, out cached))
+                {
+                    Channels.Remove(key);
+                }
+            }
+
+            cached?.Abort();
         }
 
         /// <summary>

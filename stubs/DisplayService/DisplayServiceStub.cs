@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.ServiceModel;
+using Cyretix.As.Oib.Common.Utilities;
 using Cyretix.As.Oib.DisplayService.Contracts.Data;
 using Cyretix.As.Oib.DisplayService.Contracts.Data.Types;
 using Cyretix.As.Oib.DisplayService.Contracts.Faults;
@@ -39,7 +40,7 @@ namespace Cyretix.As.Oib.DisplayService.Stub
         public ServiceHost Open(int port)
         {
             var host = new ServiceHost(this);
-            host.AddServiceEndpoint(typeof(IDisplayService), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IDisplayService), EndpointHelper.CreateTcpBinding("", false),
                                     "net.tcp://" + Environment.MachineName + ":" + port + "/Cyretix.As.OIB.DisplayService");
             host.Open();
             return host;
@@ -216,7 +217,7 @@ namespace Cyretix.As.Oib.DisplayService.Stub
 
         private static T CallClient<T>(string callbackEndpoint, Func<IDisplayServiceCallback, T> call)
         {
-            var factory = new ChannelFactory<IDisplayServiceCallback>(new NetTcpBinding(SecurityMode.None), callbackEndpoint);
+            var factory = new ChannelFactory<IDisplayServiceCallback>(EndpointHelper.CreateTcpBinding("", false), callbackEndpoint);
             try
             {
                 return call(factory.CreateChannel());
