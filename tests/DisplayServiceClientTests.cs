@@ -221,14 +221,18 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Tests
         }
 
         [Fact]
-        public void WithTheServiceStopped_DisposeStillStopsTheCallbackHost()
+        public void WithTheServiceStopped_DisposeStillStopsTheCallbackHostAndTheTimer()
         {
             var client = NewClient(bandWidth: 0);
+            var connected = new ManualResetEvent(false);
             Host.Abort();
+            Assert.False(client.CheckAlive());
+            client.ServiceConnected += (endpoint, comment) => connected.Set();
 
             client.Dispose();
 
             Host = Stub.Open(ServicePort);
+            Assert.False(connected.WaitOne(TimeSpan.FromSeconds(3)));
             Assert.NotNull(NewClient(bandWidth: 0));
         }
 
