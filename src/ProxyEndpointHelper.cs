@@ -10,7 +10,7 @@ using System.ServiceModel.Channels;
 namespace Cyretix.As.Oib.DisplayService.Proxy
 {
     /// <summary>
-    /// The EndpointHelper contains methods that provide common processing.
+    /// The ProxyEndpointHelper contains methods that provide common processing.
     /// </summary>
     internal class ProxyEndpointHelper : EndpointCache
     {
@@ -225,7 +225,7 @@ namespace Cyretix.As.Oib.DisplayService.Proxy
                 // The timeouts come from the lazily read settings above, so the first call here
                 // loads them from configuration.
                 factory = EndpointHelper.GetChannelFactoryInternal<T>("",
-                                   (string)serviceEndpoint, false, CloseTimeout,
+                                   serviceEndpoint, false, CloseTimeout,
                        OpenTimeout, ReceiveTimeout, SendTimeout, false, true);
                 // The behavior is added only to the newly built factory, so a reused factory is
                 // not given it twice.

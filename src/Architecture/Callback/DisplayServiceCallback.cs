@@ -34,7 +34,7 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Callback
 				var callbackContext = OperationContext.Current;
 				if (callbackContext != null)
 				{
-					endpoint = OperationContext.Current.Channel.LocalAddress.ToString();
+					endpoint = callbackContext.Channel.LocalAddress.ToString();
 					// The local address of the channel that was called decides which client gets
 					// the notice.
 					receiver = ClientManager.GetClientReceiverInstance(endpoint);
