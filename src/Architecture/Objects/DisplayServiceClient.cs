@@ -548,13 +548,13 @@ namespace Cyretix.As.Oib.DisplayService.Proxy.Architecture.Objects
                 // to remove.
                 if (_clientRegistrationId != Guid.Empty)
                 {
-                    var oUnregistationRequest = new ClientUnregistrationRequest(_clientRegistrationId.ToString());
+                    var oUnregistrationRequest = new ClientUnregistrationRequest(_clientRegistrationId.ToString());
 
                     var ds = GetChannel();
                     var response =
                         EndpointCache.DoReliableCall<ClientUnregistrationResponse, IDisplayService, ClientUnregistrationRequest>(
                             "DisplayServiceClient", _currentDsEndpoint,
-                            ds.UnregisterClient, oUnregistationRequest);
+                            ds.UnregisterClient, oUnregistrationRequest);
 
                     Logger.DoLog("DisplayServiceClient.UnregisterClientInternal() returned " +
                                  response.Unregistered.ToString());
